@@ -45,8 +45,8 @@ namespace CAN_diagnostic
             for (int i = 0; i < ports.Length; i++)
                 ComBoxPortNames.Items.Add(ports[i]);
 
-            LSCANReceiveDataOutput.ItemsSource = SWCANReceiveData;
-            SWCANReceiveDataOutput.ItemsSource = LSCANReceiveData;
+            SWCANReceiveDataOutput.ItemsSource = SWCANReceiveData;
+            LSCANReceiveDataOutput.ItemsSource = LSCANReceiveData;
 
         }
         /// <summary>

@@ -43,14 +43,14 @@ namespace CAN_diagnostic
 
 
             // Header byte layout: the low 4 bits are DLC, bit 4 marks a 29-bit address, bit 5 a
-            // remote frame, and bit 7 set means SWCAN.
+            // remote frame, and bit 7 set means LSCAN, as in the frames and commands sent.
             DLC = InputData[0] & 0b1111;
             Adress29bit = Convert.ToBoolean(InputData[0] & 0b00010000);
             RemoteFrame = Convert.ToBoolean(InputData[0] & 0b00100000);
             if (Convert.ToBoolean(InputData[0] & 0b10000000))
-                CAN = CANType.SWCAN;
-            else
                 CAN = CANType.LSCAN;
+            else
+                CAN = CANType.SWCAN;
 
             int j;
 

@@ -21,7 +21,7 @@ namespace CAN_diagnostic.Tests
         public void ReceivedFrameIsDecodedAsTheGridShowsIt()
         {
             byte[] ComInputData = new byte[64];
-            new byte[] { 0x82, 0x01, 0xA2, 0x11, 0x2F }.CopyTo(ComInputData, 0);
+            new byte[] { 0x02, 0x01, 0xA2, 0x11, 0x2F }.CopyTo(ComInputData, 0);
 
             Assert.True(ReceiveCANData.IsReceiveData(ComInputData, 5));
             ReceiveCANData Data = new ReceiveCANData(ComInputData, 5);
@@ -38,7 +38,7 @@ namespace CAN_diagnostic.Tests
             byte[] Buffer = new SendCANData(0x1ABCDEF0, 1, CANData.CANType.LSCAN, true, false, new byte[] { 0x55, 0, 0, 0, 0, 0, 0, 0 }).GetBufferToSend();
             Assert.Equal(new byte[] { 0x91, 0x1A, 0xBC, 0xDE, 0xF0, 0x55 }, Buffer);
 
-            ReceiveCANData Data = new ReceiveCANData(new byte[] { 0x11, 0x1A, 0xBC, 0xDE, 0xF0, 0x55 }, 6);
+            ReceiveCANData Data = new ReceiveCANData(Buffer, Buffer.Length);
             Assert.True(Data.Adress29bit);
             Assert.Equal(CANData.CANType.LSCAN, Data.GetCan());
             Assert.Equal("0x1abcdef0", Data.MessageAdress);

@@ -101,10 +101,21 @@ namespace CAN_diagnostic
 
 
             // A clear bit 6 marks a received frame. The command bytes the window sends to the
-            // adapter all have bit 6 set.
-            if (!Convert.ToBoolean(InputData[0] & 0b01000000))
+            // adapter all have bit 6 set. A frame also needs a DLC of at most 8 and every byte
+            // that its header counts.
+            if (!Convert.ToBoolean(InputData[0] & 0b01000000) && (InputData[0] & 0b1111) <= 8
+                && Length >= GetFrameLenght(InputData[0]))
                 return true;
             else return false;
+        }
+
+        /// <summary>
+        /// Bytes of the frame that starts with this header: the header, the address (2 or 4 bytes)
+        /// and DLC payload bytes.
+        /// </summary>
+        public static int GetFrameLenght(byte Header)
+        {
+            return (Convert.ToBoolean(Header & 0b00010000) ? 5 : 3) + (Header & 0b1111);
         }
     }
 }

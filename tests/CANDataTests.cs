@@ -86,5 +86,14 @@ namespace CAN_diagnostic.Tests
             Assert.False(ReceiveCANData.IsReceiveData(new byte[] { 0b11000001 }, 1));
             Assert.Throws<ArgumentException>(() => new ReceiveCANData(new byte[] { 0b01000001 }, 1));
         }
+
+        [Fact]
+        public void FrameShorterThanItsHeaderOrOverDlc8IsNotTaken()
+        {
+            Assert.False(ReceiveCANData.IsReceiveData(new byte[] { 0x02, 0x01, 0xA2, 0x11, 0x2F }, 4));
+            byte[] Oversized = new byte[64];
+            Oversized[0] = 0x09;
+            Assert.Throws<ArgumentException>(() => new ReceiveCANData(Oversized, 12));
+        }
     }
 }

@@ -20,6 +20,10 @@ namespace CAN_diagnostic
         private static readonly SerialPort _serialPort = new SerialPort();
         private readonly List<ReceiveCANData> SWCANReceiveData;
         private readonly List<ReceiveCANData> LSCANReceiveData;
+        /// <summary>
+        /// Bytes read from the port that don't yet make a whole frame.
+        /// </summary>
+        private readonly List<byte> ComReceived = new List<byte>();
 
         public MainWindow()
         {
@@ -57,20 +61,29 @@ namespace CAN_diagnostic
             SerialPort serialPort = (SerialPort)sender;
             byte[] ComInputData = new byte[64];
 
-            // One Read returns whatever is buffered, up to 64 bytes, and that chunk is treated as
-            // exactly one message.
-            int Lenght = serialPort.Read(ComInputData,0,64);
-
-            if (ReceiveCANData.IsReceiveData(ComInputData, Lenght))
+            // The handler may run on several pool threads at once; the lock keeps the reads in order.
+            lock (ComReceived)
             {
-                ReceiveCANData Data = new ReceiveCANData(ComInputData, Lenght);
-                if(Data.GetCan() == CANData.CANType.SWCAN)
+                // One Read returns whatever is buffered, up to 64 bytes. A frame can be split
+                // across reads or share one with the next, so its bytes wait until it is whole.
+                int Lenght = serialPort.Read(ComInputData,0,64);
+                ComReceived.AddRange(new ArraySegment<byte>(ComInputData, 0, Lenght));
+
+                byte[] Frame;
+                while ((Frame = ReceiveCANData.TakeFrame(ComReceived)) != null)
                 {
-                    SWCANReceiveData.Add(Data);
-                }
-                else
-                {
-                    LSCANReceiveData.Add(Data);
+                    if (ReceiveCANData.IsReceiveData(Frame, Frame.Length))
+                    {
+                        ReceiveCANData Data = new ReceiveCANData(Frame, Frame.Length);
+                        if(Data.GetCan() == CANData.CANType.SWCAN)
+                        {
+                            SWCANReceiveData.Add(Data);
+                        }
+                        else
+                        {
+                            LSCANReceiveData.Add(Data);
+                        }
+                    }
                 }
             }
             this.Dispatcher.Invoke(() => LSCANReceiveDataOutput.Items.Refresh());
@@ -165,6 +178,7 @@ namespace CAN_diagnostic
 
                 try
                 {
+                    lock (ComReceived) ComReceived.Clear();
                     _serialPort.Open();
 
                     ConnectButton.IsEnabled = false;

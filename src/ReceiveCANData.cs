@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace CAN_diagnostic
@@ -116,6 +117,25 @@ namespace CAN_diagnostic
         public static int GetFrameLenght(byte Header)
         {
             return (Convert.ToBoolean(Header & 0b00010000) ? 5 : 3) + (Header & 0b1111);
+        }
+
+        /// <summary>
+        /// Takes the first whole frame off the bytes read so far, or returns null while some of its
+        /// bytes are still to come. Bytes that don't start a frame are taken all together.
+        /// </summary>
+        public static byte[] TakeFrame(List<byte> Received)
+        {
+            if (Received.Count == 0)
+                return null;
+            int Lenght = Received.Count;
+            if (!Convert.ToBoolean(Received[0] & 0b01000000))
+                Lenght = GetFrameLenght(Received[0]);
+            if (Received.Count < Lenght)
+                return null;
+
+            byte[] Frame = Received.GetRange(0, Lenght).ToArray();
+            Received.RemoveRange(0, Lenght);
+            return Frame;
         }
     }
 }

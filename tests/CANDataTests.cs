@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace CAN_diagnostic.Tests
@@ -20,16 +21,20 @@ namespace CAN_diagnostic.Tests
         [Fact]
         public void ReceivedFrameIsDecodedAsTheGridShowsIt()
         {
-            byte[] ComInputData = new byte[64];
-            new byte[] { 0x02, 0x01, 0xA2, 0x11, 0x2F }.CopyTo(ComInputData, 0);
+            // Half a frame waits for the rest; the next read ends it and starts another frame.
+            List<byte> ComReceived = new List<byte> { 0x02, 0x01, 0xA2 };
+            Assert.Null(ReceiveCANData.TakeFrame(ComReceived));
+            ComReceived.AddRange(new byte[] { 0x11, 0x2F, 0x80, 0x07 });
+            byte[] Frame = ReceiveCANData.TakeFrame(ComReceived);
 
-            Assert.True(ReceiveCANData.IsReceiveData(ComInputData, 5));
-            ReceiveCANData Data = new ReceiveCANData(ComInputData, 5);
+            Assert.True(ReceiveCANData.IsReceiveData(Frame, Frame.Length));
+            ReceiveCANData Data = new ReceiveCANData(Frame, Frame.Length);
 
             Assert.Equal(CANData.CANType.SWCAN, Data.GetCan());
             Assert.Equal("0x1a2", Data.MessageAdress);
             Assert.Equal(2, Data.DLC);
             Assert.Equal(new[] { "0x11", "0x2f", "0x0" }, new[] { Data.D0, Data.D1, Data.D2 });
+            Assert.Equal(new byte[] { 0x80, 0x07 }, ComReceived);
         }
 
         [Fact]

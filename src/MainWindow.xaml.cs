@@ -75,19 +75,21 @@ namespace CAN_diagnostic
                     if (ReceiveCANData.IsReceiveData(Frame, Frame.Length))
                     {
                         ReceiveCANData Data = new ReceiveCANData(Frame, Frame.Length);
+                        // The grids read the lists on the UI thread, so they change there too.
                         if(Data.GetCan() == CANData.CANType.SWCAN)
                         {
-                            SWCANReceiveData.Add(Data);
+                            this.Dispatcher.BeginInvoke(() => SWCANReceiveData.Add(Data));
                         }
                         else
                         {
-                            LSCANReceiveData.Add(Data);
+                            this.Dispatcher.BeginInvoke(() => LSCANReceiveData.Add(Data));
                         }
                     }
                 }
             }
-            this.Dispatcher.Invoke(() => LSCANReceiveDataOutput.Items.Refresh());
-            this.Dispatcher.Invoke(() => SWCANReceiveDataOutput.Items.Refresh());
+            // BeginInvoke doesn't wait for the UI thread, which may itself be waiting in Close.
+            this.Dispatcher.BeginInvoke(() => LSCANReceiveDataOutput.Items.Refresh());
+            this.Dispatcher.BeginInvoke(() => SWCANReceiveDataOutput.Items.Refresh());
         }
 
         //Zde končí události

@@ -39,18 +39,16 @@ namespace CAN_diagnostic
         public byte[] GetBufferToSend()
         {
             int Lenght = 1;
-            // Local Data is the buffer index of the first payload byte (3 or 5), not the payload
-            // array.
-            int Data = 0;
+            int DataIndex = 0;
             if (Adress29bit)
             {
                 Lenght += 4;
-                Data += 5;
+                DataIndex += 5;
             }
             else
             {
                 Lenght += 2;
-                Data += 3;
+                DataIndex += 3;
             }
             // A remote frame carries no payload, so DLC is set to 0 on the object itself, before
             // the length is summed.
@@ -84,8 +82,8 @@ namespace CAN_diagnostic
             // Only the first DLC bytes of this.Data are sent; the rest of the 8 are ignored.
             for (int i = 0; i < DLC; i++)
             {
-                StringToSend[Data] = this.Data[i];
-                Data++;
+                StringToSend[DataIndex] = this.Data[i];
+                DataIndex++;
             }
 
             return StringToSend;

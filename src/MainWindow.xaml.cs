@@ -348,11 +348,11 @@ namespace CAN_diagnostic
             } 
             catch(ArgumentException Error)
             {
-                if ((string)Error.ParamName == "DLC")
+                if (Error.ParamName == "DLC")
                     TransmitErrorLabel.Content = "Nesprávná délka zprávy.";
-                else if ((string)Error.ParamName == "SAdress")
+                else if (Error.ParamName == "SAdress")
                     TransmitErrorLabel.Content = "Nesprávná adresa.";
-                else if ((string)Error.ParamName == "Data")
+                else if (Error.ParamName == "Data")
                     TransmitErrorLabel.Content = "Nesprávně zadané data pro odeslání.";
             }
             catch (Exception ex)
